@@ -102,7 +102,7 @@ internal class FenriDex
         // created with all six switched off.
         foreach (string key in knownKeys)
         {
-            if (!order.Contains(key))
+            if (!order.Exists(k => k.Equals(key, StringComparison.OrdinalIgnoreCase)))
             {
                 output.Add(key + "=" + values[key]);
             }
